@@ -63,6 +63,18 @@ class Декомпрессор : System.IO.Stream
 	public ulong РазмерПоступившихДанных { get { return размерСжатыхДанных + размерНесжатыхДанных; } }
 	public ulong РазмерРаспакованныхДанных { get { return размерРаспакованныхДанных; } }
 	
+	// Распаковывает сжатые байты в остаток.
+	void Распаковать(byte[] сжатые, int начало, int размер, byte[] несжатые)
+	{
+		размерСжатыхДанных += (ulong)размер;
+		inflater.SetInput(сжатые, начало, размер);
+		размер = inflater.Inflate(несжатые, 0, несжатые.Length);
+		размерРаспакованныхДанных += (ulong)размер;
+		
+		for(int n = 0; n < размер; n++)
+			остаток.Add(несжатые[n]);
+	}
+	
 	// Чтение массива байт из потока.
 	public override int Read(byte[] буфер, int смещение, int длина)
 	{
@@ -93,15 +105,7 @@ class Декомпрессор : System.IO.Stream
 			// Zero from the network means the connection closed, and it is passed on as end of
 			// stream.
 			if (размер == 0) return размер; 
-			размерСжатыхДанных += (ulong)размер;
-			
-			// Распаковываем.
-			inflater.SetInput(невашСжатыйБуфер, 0, размер);
-			размер = inflater.Inflate(вашНесжатыйБуфер, 0, вашНесжатыйБуфер.Length);
-			размерРаспакованныхДанных += (ulong)размер;
-			
-			for(int n = 0; n < размер; n++)
-				остаток.Add(вашНесжатыйБуфер[n]);
+			Распаковать(невашСжатыйБуфер, 0, размер, вашНесжатыйБуфер);
 			
 			// The recursive call hands the unpacked bytes out through the остаток branch. If
 			// inflating produced nothing, another network read follows.
@@ -198,6 +202,9 @@ class Декомпрессор : System.IO.Stream
 					состояние = Состояние.Обычное;
 					// Инфлентное соединение.
 					inflater = new Inflater();
+					// The bytes after SE in this read are already compressed: the new inflater
+					// takes them first.
+					Распаковать(temp, n + 1, размер - n - 1, new byte[длина * 200]);
 					// The inflater is never cleared once set, so every later Read goes through
 					// decompression. Restarting Read takes that path.
 					return Read(буфер, смещение, длина);

@@ -1,0 +1,41 @@
+/// <summary>
+/// Keys as Окно.PreFilterMessage reads them from lParam: the set-1 keyboard scan code, plus 256
+/// for an extended key. Only the keys the hotkeys use are named.
+/// </summary>
+enum Клавиша
+{
+    Escape   = 1,
+    D1       = 2,
+    D2       = 3,
+    D3       = 4,
+    D4       = 5,
+    D5       = 6,
+    D6       = 7,
+    D7       = 8,
+    D8       = 9,
+    D9       = 10,
+    D0       = 11,
+    Tab      = 15,
+    OpenBrack= 26,
+    J        = 36,
+    K        = 37,
+    F1       = 59,
+    F2       = 60,
+    Num7     = 71,
+    Num8     = 72,
+    Num9     = 73,
+    NumSub   = 74,
+    Num4     = 75,
+    Num5     = 76,
+    Num6     = 77,
+    NumAdd   = 78,
+    Num1     = 79,
+    Num2     = 80,
+    Num3     = 81,
+    Num0     = 82,
+    NumDiv   = 256 + 53,
+    Home     = 256 + 71,
+    PageUp   = 256 + 73,
+    End      = 256 + 79,
+    PageDown = 256 + 81,
+}
