@@ -99,7 +99,7 @@ public class Стенд : IDisposable
     {
         for (DateTime до = DateTime.Now.AddSeconds(10); !условие(); Thread.Sleep(10))
         {
-            Assert.True(DateTime.Now < до, "не дождались");
+            Assert.True(DateTime.Now < до, "не дождались: " + string.Join("|", Application.OpenForms.Cast<Окно>().SelectMany(о => о.Controls.OfType<ЭлементВывода>()).SelectMany(Строки)));
             Application.DoEvents();
         }
     }
@@ -122,9 +122,17 @@ public class Стенд : IDisposable
         сервер.GetStream().Write(байты, 0, байты.Length);
     }
     
+    /// <summary>
+    /// Text in code page 1251, where a character below 256 stands for its own byte.
+    /// </summary>
+    internal static byte[] Байты(string текст)
+    {
+        return текст.Select(с => с < 256 ? (byte)с : Кодировка.GetBytes(с.ToString())[0]).ToArray();
+    }
+    
     internal void Послать(string текст)
     {
-        Послать(Кодировка.GetBytes(текст));
+        Послать(Байты(текст));
     }
     
     internal byte[] Принять(int сколько)
