@@ -891,7 +891,7 @@ class Окно : Form, IMessageFilter
             {
                 if (s1 == "")
                 {
-                    познаваемыйПредмет.WriteLine("Дата познания: " + DateTime.Now.ToString("dd.MM.2006"));
+                    познаваемыйПредмет.WriteLine("Дата познания: " + DateTime.Now.ToString("dd.MM.yyyy"));
                     познаваемыйПредмет.Close();
                     познаваемыйПредмет = null;
                     вывод.Add(new Строка("#Характеристики предмета сохранены."));
@@ -2082,6 +2082,7 @@ class Окно : Form, IMessageFilter
         "Translocatio", "перемещение",
         "In Glaciem Concrescere", "путы льда",
         "Guttulae Iridescentes", "радужные брызги",
+        "Verbum Redindi Gregarium", "гслова возврата",
         "Verbum Redindi", "слова возврата",
         "Inferum Creare", "сотворить нежить",
         "Inferum Abdicare", "упокоить нежить",
@@ -2115,7 +2116,6 @@ class Окно : Form, IMessageFilter
         "Pestis", "чума",
         "Antis Pruina", "алмазный снег",
         "Portae Universorum", "врата миров",
-        "Verbum Redindi Gregarium", "гслова возврата",
         "Minuta Flammea Obsecratio", "малое огненное",
         "Dracem Conclamare", "призвать дракона",
         "Pulvis Tempestas", "пылевая буря",

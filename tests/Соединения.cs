@@ -25,6 +25,7 @@ public class Соединения : Стенд
         
         окно.ОбработатьВведенныйТекст("смотреть я");
         Assert.Equal(new[] { "смотреть я" }, Принято(1));
+        Assert.Contains("[смотреть я]", Журнал());
         
         // The start marker and the first compressed bytes in one write, as a real server sends them.
         const string текст = "\x1b[1;33mЗападные ворота\x1b[0m\r\nОбычный текст\r\n";
