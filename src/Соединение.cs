@@ -66,7 +66,7 @@ class Соединение
         цвет = 0x07;
         Thread поток = new Thread(Читать);
         поток.IsBackground = true;
-        поток.Start(tcpClient);
+        поток.Start(декомпрессор);
     }
     
     public void Разорвать()
@@ -104,10 +104,10 @@ class Соединение
         размерОтправленныхДанных += (ulong)байты.Count;
     }
     
-    void Читать(object клиент)
+    void Читать(object чтение)
     {
         byte[] буфер = new byte[4096];
-        Декомпрессор поток = декомпрессор;
+        Декомпрессор поток = (Декомпрессор)чтение;
         try
         {
             int размер;
@@ -120,7 +120,7 @@ class Соединение
         catch (IOException) { }
         catch (ObjectDisposedException) { }
         // A server that closed leaves the connection closed for Отправить too.
-        контекст.Post(_ => { if (tcpClient == клиент) Разорвать(); }, null);
+        контекст.Post(_ => { if (декомпрессор == поток) Разорвать(); }, null);
     }
     
     void ПередатьСтроки(object строки)

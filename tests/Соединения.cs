@@ -50,8 +50,10 @@ public class Соединения : Стенд
     }
     
     [Fact]
-    public void Mccp1()
+    public void Mccp1ИНетСервера()
     {
+        Assert.True(Нажать(Клавиша.K, ctrl: true));
+        Assert.StartsWith("#Нет соединения с localhost:4000", Текст(Главная).Single());
         Подключить();
         Послать(255, 251, 85);
         Assert.Equal(new byte[] { 255, 253, 85 }, Принять(3));
