@@ -143,19 +143,18 @@ class Соединение
         for (int n = 0; n < размер; n++)
         {
             byte b = буфер[n];
-            if (telnet != 0 || b == 255)
+            if (telnet == 1 && b == 255)
             {
-                if (telnet == 1 && b == 255)
-                {
-                    telnet = 0;
-                    строка.Add(new Символ(кодировка.GetChars(буфер, n, 1)[0], цвет));
-                }
-                else
-                {
-                    telnet = Telnet(b);
-                }
+                // IAC IAC is the byte 255 itself, taken as text below.
+                telnet = 0;
             }
-            else if (escape != null)
+            else if (telnet != 0 || b == 255)
+            {
+                telnet = Telnet(b);
+                continue;
+            }
+            
+            if (escape != null)
             {
                 // ESC [ parameters and a final letter; only m, the colour, is used.
                 if (escape.Length > 0 && b >= 64 && b <= 126)

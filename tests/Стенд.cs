@@ -99,7 +99,7 @@ public class Стенд : IDisposable
     {
         for (DateTime до = DateTime.Now.AddSeconds(10); !условие(); Thread.Sleep(10))
         {
-            Assert.True(DateTime.Now < до, "не дождались: " + string.Join("|", Application.OpenForms.Cast<Окно>().SelectMany(о => о.Controls.OfType<ЭлементВывода>()).SelectMany(Строки)));
+            Assert.True(DateTime.Now < до, "не дождались");
             Application.DoEvents();
         }
     }
