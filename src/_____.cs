@@ -603,7 +603,7 @@ class Окно : Form, IMessageFilter
 
                 ввод.Add("возд");
             }
-            else if (sx == "тест" && предыдущееВремя == 0)
+            else if (sx == "тест")
             {
                 вывод.Add("[тест]");
 
@@ -937,7 +937,7 @@ class Окно : Form, IMessageFilter
                     вывод.Add(new Строка("[соо]"));
                     ввод.Add("соо");
                 }
-                else if (s1.IndexOf("Тест связи") != -1 && предыдущееВремя > 0)
+                else if (s1.IndexOf("Тест связи") != -1 && предыдущееВремя != 0)
                 {
                     int пинг;
 

@@ -74,7 +74,7 @@ class Строка : List<Символ>
     public Строка Заменить(string образец, string новоеЗначение)
     {
         string строка = ToString();
-        int позиция = строка.IndexOf(образец);
+        int позиция = строка.IndexOf(образец, StringComparison.Ordinal);
         
         if (позиция == -1)
         {

@@ -33,6 +33,9 @@ class Декомпрессор : System.IO.Stream
 	/// </summary>
 	List<byte> остаток                  = new List<byte>();
 	
+	// Plain bytes that came after the end of a compressed stream, read before the network.
+	byte[] хвост                        = null;
+	
 	ulong размерНесжатыхДанных          = 0;
 	ulong размерСжатыхДанных            = 0;
 	ulong размерРаспакованныхДанных     = 0;
@@ -63,16 +66,35 @@ class Декомпрессор : System.IO.Stream
 	public ulong РазмерПоступившихДанных { get { return размерСжатыхДанных + размерНесжатыхДанных; } }
 	public ulong РазмерРаспакованныхДанных { get { return размерРаспакованныхДанных; } }
 	
-	// Распаковывает сжатые байты в остаток.
+	// Распаковывает сжатые байты в остаток. Inflating goes on while it fills the whole buffer, so
+	// all the input is taken. Where the compressed stream ends, compression is off again, and the
+	// bytes after its end go to хвост.
 	void Распаковать(byte[] сжатые, int начало, int размер, byte[] несжатые)
 	{
 		размерСжатыхДанных += (ulong)размер;
 		inflater.SetInput(сжатые, начало, размер);
-		размер = inflater.Inflate(несжатые, 0, несжатые.Length);
-		размерРаспакованныхДанных += (ulong)размер;
+		int распаковано;
+		do
+		{
+			распаковано = inflater.Inflate(несжатые, 0, несжатые.Length);
+			размерРаспакованныхДанных += (ulong)распаковано;
+			
+			for(int n = 0; n < распаковано; n++)
+				остаток.Add(несжатые[n]);
+		}
+		while (распаковано == несжатые.Length);
 		
-		for(int n = 0; n < размер; n++)
-			остаток.Add(несжатые[n]);
+		if (inflater.IsFinished)
+		{
+			int длинаХвоста = inflater.RemainingInput;
+			размерСжатыхДанных -= (ulong)длинаХвоста;
+			if (длинаХвоста > 0)
+			{
+				хвост = new byte[длинаХвоста];
+				Array.Copy(сжатые, начало + размер - длинаХвоста, хвост, 0, длинаХвоста);
+			}
+			inflater = null;
+		}
 	}
 	
 	// Чтение массива байт из потока.
@@ -113,9 +135,10 @@ class Декомпрессор : System.IO.Stream
 		}
 		else
 		{
-			byte[] temp   = new byte[длина];
+			byte[] temp   = хвост ?? new byte[длина];
 
-			int размер = networkStream.Read(temp, 0, длина);
+			int размер = хвост != null ? хвост.Length : networkStream.Read(temp, 0, длина);
+			хвост = null;
 			if (размер <= 0)
 				return размер;
 				
@@ -205,8 +228,8 @@ class Декомпрессор : System.IO.Stream
 					// The bytes after SE in this read are already compressed: the new inflater
 					// takes them first.
 					Распаковать(temp, n + 1, размер - n - 1, new byte[длина * 200]);
-					// The inflater is never cleared once set, so every later Read goes through
-					// decompression. Restarting Read takes that path.
+					// Every later Read goes through decompression until the compressed stream ends.
+					// Restarting Read takes that path.
 					return Read(буфер, смещение, длина);
 				}
 				else

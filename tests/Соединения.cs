@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using Xunit;
 
@@ -57,10 +59,38 @@ public class Соединения : Стенд
         Подключить();
         Послать(255, 251, 85);
         Assert.Equal(new byte[] { 255, 253, 85 }, Принять(3));
-        Послать(new byte[] { 255, 250, 85, 251, 240 }.Concat(Сжать("Добро пожаловать!\r\n")).ToArray());
-        Ждать(() => Текст(Главная).Contains("Добро пожаловать!"));
+        // The compressed stream ends, and plain text follows it in the same write.
+        Послать(new byte[] { 255, 250, 85, 251, 240 }.Concat(Сжать("Добро пожаловать!\r\n")).Concat(Байты("Сжатие выключено.\r\n")).ToArray());
+        Ждать(() => Текст(Главная).Contains("Сжатие выключено."));
+        Assert.Equal(new[] { "Добро пожаловать!", "Сжатие выключено." }, Текст(Главная).Skip(1));
         окно.ОбработатьВведенныйТекст("инфо");
         Assert.Contains("#Версия MCCP: 1.", Текст(Главная));
+        Assert.Contains("#Размер сжатых данных: " + Сжать("Добро пожаловать!\r\n").Length + " байт.", Текст(Главная));
+    }
+    
+    /// <summary>
+    /// Read with a small buffer: the compressed stream spans several reads, and one read inflates to
+    /// more than the output buffer holds.
+    /// </summary>
+    [Fact]
+    public void ДекомпрессорМалымиЧастями()
+    {
+        TcpListener слушатель = new TcpListener(IPAddress.Loopback, 0);
+        слушатель.Start();
+        TcpClient клиент = new TcpClient("localhost", ((IPEndPoint)слушатель.LocalEndpoint).Port);
+        сервер = слушатель.AcceptTcpClient();
+        слушатель.Stop();
+        string текст = new string(' ', 100000) + "конец";
+        Послать(new byte[] { 255, 250, 86, 255, 240 }.Concat(Сжать(текст)).Concat(Байты("после")).ToArray());
+        
+        Декомпрессор декомпрессор = new Декомпрессор(клиент.GetStream());
+        MemoryStream принято = new MemoryStream();
+        byte[] буфер = new byte[64];
+        while (принято.Length < текст.Length + 5)
+            принято.Write(буфер, 0, декомпрессор.Read(буфер, 0, буфер.Length));
+        Assert.Equal(текст + "после", Кодировка.GetString(принято.ToArray()));
+        Assert.Equal((ulong)Сжать(текст).Length, декомпрессор.РазмерСжатыхДанных);
+        клиент.Close();
     }
     
     [Fact]
