@@ -130,7 +130,7 @@ class Декомпрессор : System.IO.Stream
 			Распаковать(невашСжатыйБуфер, 0, размер, вашНесжатыйБуфер);
 			
 			// The recursive call hands the unpacked bytes out through the остаток branch. If
-			// inflating produced nothing, another network read follows.
+			// inflating produced nothing, another read follows (of хвост first, where the stream ended).
 			return Read(буфер, смещение, длина);
 		}
 		else
