@@ -120,14 +120,14 @@ class Декомпрессор : System.IO.Stream
 		{
 			// At most длина compressed bytes are read per call, and the inflate output buffer is
 			// 200 times that size.
-			byte[] невашСжатыйБуфер   = new byte[длина];
-			byte[] вашНесжатыйБуфер   = new byte[длина * 200];
+			byte[] сжатыйБуфер     = new byte[длина];
+			byte[] несжатыйБуфер   = new byte[длина * 200];
 			
-			int размер = networkStream.Read(невашСжатыйБуфер, 0, невашСжатыйБуфер.Length);
+			int размер = networkStream.Read(сжатыйБуфер, 0, сжатыйБуфер.Length);
 			// Zero from the network means the connection closed, and it is passed on as end of
 			// stream.
 			if (размер == 0) return размер; 
-			Распаковать(невашСжатыйБуфер, 0, размер, вашНесжатыйБуфер);
+			Распаковать(сжатыйБуфер, 0, размер, несжатыйБуфер);
 			
 			// The recursive call hands the unpacked bytes out through the остаток branch. If
 			// inflating produced nothing, another read follows (of хвост first, where the stream ended).

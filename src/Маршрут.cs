@@ -6,7 +6,7 @@ using System.Text;
 using System.Collections.Generic;
 
 // Класс, отвечающий за хранениее информации о маршруте.
-class Маршрут : System.Collections.Generic.List<Направление> 
+class Маршрут : List<Направление> 
 {
 	/// <summary>
 	/// This is the index of the next step to walk forward, always from 0 to Длина. Steps before it
@@ -122,9 +122,7 @@ class Маршрут : System.Collections.Generic.List<Направление>
 		// The position is decremented first, so the step just walked is the one returned,
 		// inverted.
 		текущаяПозиция--;
-		Направление нн = this[текущаяПозиция];
-		нн = нн.Реверсировать();
-		return нн.ToString();
+		return this[текущаяПозиция].Реверсировать().ToString();
 	}
 	
 	// Возвращает массив шагов, в которые надо двигаться персонажу, чтобы со своего текущего значения движения выйти в конец

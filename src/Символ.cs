@@ -11,8 +11,7 @@ struct Символ
     {
         get
         {
-            byte результат = (byte)(Цвет >> 4);
-            return результат;
+            return (byte)(Цвет >> 4);
         }
     }
     
@@ -20,8 +19,7 @@ struct Символ
     {
         get
         {
-            byte результат = (byte)(Цвет & 15);
-            return результат;
+            return (byte)(Цвет & 15);
         }
     }
 

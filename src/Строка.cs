@@ -33,8 +33,7 @@ class Строка : List<Символ>
             result.Append(ч.Значение);
         }
         
-        string результат = result.ToString();
-        return результат;
+        return result.ToString();
     }
     
     public Строка Копировать(int начало, int длина)
@@ -57,14 +56,12 @@ class Строка : List<Символ>
     
     public Строка Копировать(int начало)
     {
-        Строка результат = Копировать(начало, Count - начало);
-        return результат;
+        return Копировать(начало, Count - начало);
     }
     
     public Строка Копировать()
     {
-        Строка результат = Копировать(0);
-        return результат;
+        return Копировать(0);
     }
     
     /// <summary>
@@ -134,8 +131,7 @@ class Строка : List<Символ>
     {
         get
         {
-            int результат = Count;
-            return результат;
+            return Count;
         }
     }
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using System.Drawing;
 
-using System.Runtime.CompilerServices;
-
 using System.Windows.Forms;
 
 class ЭлементВвода : TextBox
